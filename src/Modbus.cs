@@ -7,10 +7,10 @@ namespace Main
     public class Modbus
     {
         /// <summary>
-        /// Host, port and station are fixed here, and every method below shares this one
-        /// connection.
+        /// The host comes from the MODBUS_HOST setting, else 192.168.111.222; port and station are
+        /// fixed here, and every method below shares this one connection.
         /// </summary>
-        ModbusTcpNet modbus = new ModbusTcpNet("192.168.111.222", 502, 1);
+        ModbusTcpNet modbus = new ModbusTcpNet(Environment.GetEnvironmentVariable("MODBUS_HOST") ?? "192.168.111.222", 502, 1);
         /// <summary>
         /// 打开
         /// </summary>

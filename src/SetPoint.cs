@@ -14,8 +14,7 @@ namespace Main
     public class SetPoint : Form
     {
         /// <summary>
-        /// conf[1] is the language flag from Mode_Dd. It is all false until the first mouse move
-        /// reloads it.
+        /// conf[1] is the language flag from Mode_Dd.
         /// </summary>
         private bool[] conf = new bool[2];
         UserData userData = new UserData();
@@ -120,7 +119,7 @@ namespace Main
             T_SP.ChartAreas[0].AxisY.ScrollBar.IsPositionedInside = false;     //滚动条位置是否在区域内
 
 
-            // conf is still all false at construction, so the first label always shows plain C.
+            conf = userData.Mode_Dd();
             if (conf[1])
             {
                 lblCoordinates.Text = "Time: --:--:-- | Value: --.-- ℃";

@@ -112,9 +112,7 @@ namespace Main
                     // Drops everything from the last comma on. A line with no comma makes
                     // Remove(-1) throw.
                     string[] text = contents.Remove(contents.LastIndexOf(',')).Split(',');
-                    ListViewItem item = new ListViewItem();
-                    // The new item already holds sub-item 0, so text[0] is skipped and the first
-                    // column stays empty.
+                    ListViewItem item = new ListViewItem(text[0]);
                     for (int i = 1; i < text.Length; i++)
                     {
                         item.SubItems.Add(text[i]);
