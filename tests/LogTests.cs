@@ -23,11 +23,11 @@ namespace Main.Tests
         [Fact]
         public void ReadingsAreLoggedSavedLoadedAndDeleted()
         {
-            foreach (string old in Directory.GetFiles(logPath)) File.Delete(old);
             device.SetFloat(32770, 44f);
             device.SetFloat(32772, 55f);
             device.SetFloat(32774, 6f);
             Form1 form = Open();
+            foreach (string old in Directory.GetFiles(logPath)) File.Delete(old);
             Assert.True(Pump(() => form.lvLog.Items.Count >= 2, 5000));
             string[][] saved = Rows(form.lvLog);
             Assert.Equal(new[] { "44", "55", "6" }, saved[0].Skip(1));
