@@ -93,7 +93,7 @@ namespace Main
                 modbus.Read_ZT(out ZT);
                 if (read)
                 {
-                    // ReadStatus indexes its read unchecked, so it runs only after a good read.
+                    // The running state and the log change only after a good PV read.
                     running = modbus.ReadStatus();
                     dataBuffer.AddData(PV);
                 }

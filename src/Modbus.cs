@@ -234,8 +234,9 @@ namespace Main
         {
             // True when register 273 holds 0, the value SetPointControl and Segment write to start
             // control.
+            // A failed read gives false.
             ushort[] dataTwo = ReadData("273", 1);
-            if (dataTwo[0] == 0)
+            if (dataTwo != null && dataTwo[0] == 0)
             {
                 return true;
             } else return false;
@@ -366,10 +367,14 @@ namespace Main
                 }
             }
             // Writes mode 0 into the slot after the last segment, as Segment does with 8344 after
-            // its single segment.
-            if (tm + 8 < 9832)
+            // its single segment; from segment 16 on that slot moves by +1304 like the modes.
+            if (tm + 8 <= 8456)
             {
                 WriteData((tm + 8).ToString(), 0);
+            }
+            else if (tm + 8 + 1304 < 9832)
+            {
+                WriteData((tm + 8 + 1304).ToString(), 0);
             }
             WriteData("23", 2);//系統開
             WriteData("273", 0);//PID跳閘

@@ -47,6 +47,7 @@ namespace Main
             tf = true;
             // Every call starts another loop thread, so calling twice adds each point twice.
             System.Threading.Thread threadT = new System.Threading.Thread(ReadT);
+            threadT.IsBackground = true;
             threadT.Start();
         }
         public void ReadT()
@@ -54,13 +55,25 @@ namespace Main
             while (tf)
             {
                 System.Threading.Thread.Sleep(1000);
-                // Suspending updates lets both points of a sample appear in one redraw.
-                T_SP.Series.SuspendUpdates();//停止图表更新
-                // X is an OLE Automation date taken from the clock, so points arrive in ascending
-                // X. The binary search in GetInterpolatedY depends on that order.
-                T_SP.Series["SV"].Points.AddXY(DateTime.Now.ToOADate(), SetS);
-                T_SP.Series["PV"].Points.AddXY(DateTime.Now.ToOADate(), SetPV);
-                T_SP.Series.ResumeUpdates();
+                // The points are added on the UI thread, which paints the chart and reads it for
+                // the mouse readout. Invoke fails once the window is closed, which ends the loop.
+                try
+                {
+                    Invoke(new MethodInvoker(delegate
+                    {
+                        // Suspending updates lets both points of a sample appear in one redraw.
+                        T_SP.Series.SuspendUpdates();//停止图表更新
+                        // X is an OLE Automation date taken from the clock, so points arrive in
+                        // ascending X. The binary search in GetInterpolatedY depends on that order.
+                        T_SP.Series["SV"].Points.AddXY(DateTime.Now.ToOADate(), SetS);
+                        T_SP.Series["PV"].Points.AddXY(DateTime.Now.ToOADate(), SetPV);
+                        T_SP.Series.ResumeUpdates();
+                    }));
+                }
+                catch (InvalidOperationException)
+                {
+                    return;
+                }
                 // The check comes after adding, so one more point is added on the pass that sees
                 // false. Stopping can take up to a second.
                 tf = WrData.Instance.Status;

@@ -94,7 +94,7 @@ namespace Main
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -147,10 +147,10 @@ namespace Main
         /// <param name="path"></param>
         public void Delete(string path)
         {
-            if (File.Exists(path))
+            if (File.Exists(path) || Directory.Exists(path))
             {
                 FileAttributes attr = File.GetAttributes(path);
-                if (attr == FileAttributes.Directory)
+                if (attr.HasFlag(FileAttributes.Directory))
                 {
                     Directory.Delete(path, true);
                 }

@@ -36,6 +36,7 @@ namespace Main.Tests
                 Form1 form = Open(connect: false);
                 Assert.True(ShowsMessage(form.btnConnect));
                 Assert.False(WrData.Instance.Status);
+                Assert.False(new Modbus().ReadStatus());
             }
             finally
             {
@@ -129,12 +130,14 @@ namespace Main.Tests
             List<string> sv = Enumerable.Range(0, 18).Select(i => (20 + i).ToString()).ToList();
             List<string> mode = Enumerable.Repeat("Speed", 17).Concat(new[] { "Time" }).ToList();
             List<string> param = Enumerable.Repeat("0.5", 17).Concat(new[] { "900" }).ToList();
+            device.Set(9784, 9);
             new Modbus().Formula_Control(sv, mode, param);
             Assert.Equal(new ushort[] { 1, 5 }, new[] { device.Register(9768), device.Register(9770) });
             Assert.Equal(36f, device.Float(52306));
             Assert.Equal(2, device.Register(9776));
             Assert.Equal(37f, device.Float(52322));
             Assert.Equal(900u, device.Long(52324));
+            Assert.Equal(0, device.Register(9784));
         }
 
         [Fact]

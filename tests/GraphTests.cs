@@ -22,6 +22,12 @@ namespace Main.Tests
             Series sv = form.setPoint.T_SP.Series["SV"], pv = form.setPoint.T_SP.Series["PV"];
             Assert.True(Pump(() => pv.Points.Count > 0 && pv.Points.Last().YValues[0] == 33, 4000));
             Assert.Equal(70, sv.Points.Last().YValues[0]);
+
+            form.setPoint.Close();
+            Pump(() => false, 1500);
+            int count = pv.Points.Count;
+            Pump(() => false, 1500);
+            Assert.Equal(count, pv.Points.Count);
         }
 
         [Fact]

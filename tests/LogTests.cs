@@ -44,6 +44,11 @@ namespace Main.Tests
             form.btnDelete.PerformClick();
             Assert.Empty(form.cboLog.Items);
             Assert.False(File.Exists(Path.Combine(logPath, name + ".CSV")));
+
+            string folder = Directory.CreateDirectory(Path.Combine(logPath, "old")).FullName;
+            File.WriteAllText(Path.Combine(folder, "a.CSV"), "1,\n");
+            UserData.Instance().Delete(folder);
+            Assert.False(Directory.Exists(folder));
         }
 
         [Theory]
