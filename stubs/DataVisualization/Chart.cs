@@ -96,10 +96,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
         public void SuspendUpdates() { }
 
-        /// <summary>Redraws on the chart's own thread; points may be added from any thread.</summary>
+        /// <summary>Redraws once the points of a sample are in.</summary>
         public void ResumeUpdates()
         {
-            if (chart.IsHandleCreated) chart.BeginInvoke(new MethodInvoker(chart.Invalidate));
+            chart.Invalidate();
         }
     }
 
