@@ -41,13 +41,13 @@ namespace Main
         /// 读取数据
         /// </summary>
         /// <param name="location"></param>
-        /// <param name="place"></param>
+        /// <param name="length"></param>
         /// <returns></returns>
-        public ushort[] ReadData(String location, int place)
+        public ushort[] ReadData(String location, int length)
         {
-            // place is the number of 16-bit registers to read. A failed read returns null, so
+            // length is the number of 16-bit registers to read. A failed read returns null, so
             // callers must check before indexing.
-            HslCommunication.OperateResult<ushort[]> operate = modbus.ReadUInt16(location, (ushort)place);
+            HslCommunication.OperateResult<ushort[]> operate = modbus.ReadUInt16(location, (ushort)length);
             if (operate.IsSuccess)
             {
                 ushort[] data = operate.Content;
@@ -62,13 +62,13 @@ namespace Main
         /// <summary>
         /// 写入数据
         /// </summary>
-        /// <param name="loaction"></param>
-        /// <param name="place"></param>
+        /// <param name="location"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        public bool WriteData(string loaction, double place)
+        public bool WriteData(string location, double value)
         {
             // The cast drops the fraction, so 12.7 is written as 12.
-            HslCommunication.OperateResult operate = modbus.Write(loaction, (ushort)place);
+            HslCommunication.OperateResult operate = modbus.Write(location, (ushort)value);
             if (operate.IsSuccess)
             {
                 return true;
@@ -79,14 +79,14 @@ namespace Main
         /// <summary>
         /// 写入时间
         /// </summary>
-        /// <param name="loaction"></param>
-        /// <param name="place"></param>
+        /// <param name="location"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        public bool WriteTime(string loaction, double place)
+        public bool WriteTime(string location, double value)
         {
             // A uint spans two 16-bit registers, so this fills the given register and the one
             // after it.
-            HslCommunication.OperateResult operate = modbus.Write(loaction, (uint)place);
+            HslCommunication.OperateResult operate = modbus.Write(location, (uint)value);
             if (operate.IsSuccess)
             {
                 return true;
@@ -128,7 +128,7 @@ namespace Main
         /// <summary>
         /// 读取测量值 PV
         /// </summary>
-        /// <param name="pv"></param>
+        /// <param name="PV"></param>
         public bool Read_PV(out double PV)
         {
             // The float occupies two registers starting at 32770. It is rounded to 3 decimals, and
@@ -169,7 +169,7 @@ namespace Main
         /// <summary>
         /// 读取 SV
         /// </summary>
-        /// <param name="pv"></param>
+        /// <param name="SV"></param>
         public bool Read_SV(out double SV)
         {
             HslCommunication.OperateResult<float> sv = modbus.ReadFloat("32772");
