@@ -50,8 +50,7 @@ namespace Main
             HslCommunication.OperateResult<ushort[]> operate = modbus.ReadUInt16(location, (ushort)length);
             if (operate.IsSuccess)
             {
-                ushort[] data = operate.Content;
-                return data;
+                return operate.Content;
             }
             else
             {
@@ -117,11 +116,11 @@ namespace Main
         public void Read_ZT(out double  ZT)
         {
             //     0x17    功能开关
-            HslCommunication.OperateResult<UInt16> Status = modbus.ReadUInt16("23");
-            if (Status.IsSuccess)
+            HslCommunication.OperateResult<UInt16> status = modbus.ReadUInt16("23");
+            if (status.IsSuccess)
             { 
                 // A failed read also yields 0, which looks the same as a real 0 in register 23.
-                ZT = Status.Content;   
+                ZT = status.Content;   
             }
             else ZT = 0;
         }
@@ -133,10 +132,10 @@ namespace Main
         {
             // The float occupies two registers starting at 32770. It is rounded to 3 decimals, and
             // a failed read gives 0 with false.
-            HslCommunication.OperateResult<float> Pv = modbus.ReadFloat("32770");
-            if(Pv.IsSuccess)
+            HslCommunication.OperateResult<float> pv = modbus.ReadFloat("32770");
+            if(pv.IsSuccess)
             {
-                PV = Math.Round(Pv.Content, 3);
+                PV = Math.Round(pv.Content, 3);
                 return true;
             }
             else 
@@ -194,8 +193,7 @@ namespace Main
             HslCommunication.OperateResult<float> op = modbus.ReadFloat("32774");
             if (op.IsSuccess)
             {
-                double data = Math.Round(op.Content, 2);
-                OP = data;  
+                OP = Math.Round(op.Content, 2);
                 return true;
             }
             else
@@ -235,8 +233,8 @@ namespace Main
             // True when register 273 holds 0, the value SetPointControl and Segment write to start
             // control.
             // A failed read gives false.
-            ushort[] dataTwo = ReadData("273", 1);
-            if (dataTwo != null && dataTwo[0] == 0)
+            ushort[] data = ReadData("273", 1);
+            if (data != null && data[0] == 0)
             {
                 return true;
             } else return false;
@@ -298,83 +296,83 @@ namespace Main
             // Register 23 stays at 1 while the segments are written and is set to 2 only at the
             // end, after every segment has been written.
             WriteData("23", 1);//系統關
-            double sm = 0;
-            double tm = 0;
-            double ym = 0;
-            double tmm = 0;
-            double pmm = 0;
+            double timeAddress = 0;
+            double modeAddress = 0;
+            double svAddress = 0;
+            double modeCode = 0;
+            double paramValue = 0;
             // mode and param are indexed alongside SV, so they need at least SV.Count entries. An
             // unknown mode writes mode 0 and parameter 0.
             for (int i = 0; i <= SV.Count - 1; i++)
             {
                 // Segment i uses mode at 8336+8i, setpoint float at 49442+16i and time at
                 // 49444+16i. For i=2 that is 8352, 49474 and 49476.
-                sm = i * 16 + 49444;
-                tm = i * 8 + 8336;
-                ym = i * 8 * 2 + 49442;
-                tmm = 0;
-                pmm = 0;
+                timeAddress = i * 16 + 49444;
+                modeAddress = i * 8 + 8336;
+                svAddress = i * 8 * 2 + 49442;
+                modeCode = 0;
+                paramValue = 0;
                 switch (mode[i])
                 {
                     case "Speed":
-                        tmm = 1;
+                        modeCode = 1;
                         // A rate is stored in tenths, so 1.5 becomes 15, written at mode address +
                         // 2.
-                        pmm = Convert.ToDouble(param[i]) * 10;
+                        paramValue = Convert.ToDouble(param[i]) * 10;
                         break;
                     case "Time":
-                        tmm = 2;
-                        // Time is written as a 32-bit value at sm, which is two registers past the
-                        // setpoint.
-                        pmm = Convert.ToDouble(param[i]);
+                        modeCode = 2;
+                        // Time is written as a 32-bit value at timeAddress, which is two registers
+                        // past the setpoint.
+                        paramValue = Convert.ToDouble(param[i]);
                         break;
                 }
-                // tm <= 8456 holds for segments 0 to 15. From segment 16 on, the mode moves by
-                // +1304 and the setpoint and time move by +2608. For i=16: mode 9768, setpoint
-                // 52306, time 52308.
-                if (tm <= 8456)
+                // modeAddress <= 8456 holds for segments 0 to 15. From segment 16 on, the mode
+                // moves by +1304 and the setpoint and time move by +2608. For i=16: mode 9768,
+                // setpoint 52306, time 52308.
+                if (modeAddress <= 8456)
                 {
-                    WriteData((tm).ToString(), tmm);//模式
-                    modbus.Write((ym).ToString(), (float)Convert.ToDouble(SV[i]));//設定值
+                    WriteData(modeAddress.ToString(), modeCode);//模式
+                    modbus.Write(svAddress.ToString(), (float)Convert.ToDouble(SV[i]));//設定值
                 }
                 else
                 {
-                    WriteData((tm + 1304).ToString(), tmm);//模式
-                    modbus.Write((ym + 2608).ToString(), (float)Convert.ToDouble(SV[i]));//設定值
+                    WriteData((modeAddress + 1304).ToString(), modeCode);//模式
+                    modbus.Write((svAddress + 2608).ToString(), (float)Convert.ToDouble(SV[i]));//設定值
                 }
-                if (tm <= 8456)
+                if (modeAddress <= 8456)
                 {
                     if (mode[i] == "Speed")
                     {
-                        WriteData((tm + 2).ToString(), (int)(pmm));//參數
+                        WriteData((modeAddress + 2).ToString(), (int)paramValue);//參數
                     }
                     else 
-                    WriteTime(sm.ToString(), pmm);//參數
+                    WriteTime(timeAddress.ToString(), paramValue);//參數
                 }
                 else
                 {
                     if (mode[i] == "Speed")
                     {
-                        WriteData((tm + 1304 + 2).ToString(), (int)(pmm));//參數
+                        WriteData((modeAddress + 1304 + 2).ToString(), (int)paramValue);//參數
                     }
                     else
                     {
-                        if (sm >= 49684)
+                        if (timeAddress >= 49684)
                         {
-                            WriteTime((sm + 2640 - 32).ToString(), pmm);
+                            WriteTime((timeAddress + 2640 - 32).ToString(), paramValue);
                         }
                     }
                 }
             }
             // Writes mode 0 into the slot after the last segment, as Segment does with 8344 after
             // its single segment; from segment 16 on that slot moves by +1304 like the modes.
-            if (tm + 8 <= 8456)
+            if (modeAddress + 8 <= 8456)
             {
-                WriteData((tm + 8).ToString(), 0);
+                WriteData((modeAddress + 8).ToString(), 0);
             }
-            else if (tm + 8 + 1304 < 9832)
+            else if (modeAddress + 8 + 1304 < 9832)
             {
-                WriteData((tm + 8 + 1304).ToString(), 0);
+                WriteData((modeAddress + 8 + 1304).ToString(), 0);
             }
             WriteData("23", 2);//系統開
             WriteData("273", 0);//PID跳閘
