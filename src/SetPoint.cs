@@ -18,7 +18,7 @@ namespace Main
         /// </summary>
         private bool[] conf = new bool[2];
         UserData userData = new UserData();
-        private bool tf = false;//循环跳出标志
+        private bool updating = false;//循环跳出标志
 
         private Panel panel1;
         public Chart T_SP;
@@ -44,7 +44,7 @@ namespace Main
 
         public void UpdateData()//数据更新
         {
-            tf = true;
+            updating = true;
             // Every call starts another loop thread, so calling twice adds each point twice.
             System.Threading.Thread threadT = new System.Threading.Thread(ReadT);
             threadT.IsBackground = true;
@@ -52,7 +52,7 @@ namespace Main
         }
         public void ReadT()
         {
-            while (tf)
+            while (updating)
             {
                 System.Threading.Thread.Sleep(1000);
                 // The points are added on the UI thread, which paints the chart and reads it for
@@ -76,7 +76,7 @@ namespace Main
                 }
                 // The check comes after adding, so one more point is added on the pass that sees
                 // false. Stopping can take up to a second.
-                tf = WrData.Instance.Status;
+                updating = WrData.Instance.Status;
             }
         }
         // Chart_SP 函数：配置图表和界面元素
@@ -245,11 +245,8 @@ namespace Main
             {
                 try
                 {
-                    ChartArea area = T_SP.ChartAreas[0];
-                    double xPos = xTime.ToOADate();
-
                     // 更新图表区域内的游标位置
-                    T_SP.ChartAreas[0].CursorX.Position = xPos;
+                    T_SP.ChartAreas[0].CursorX.Position = xTime.ToOADate();
                     T_SP.ChartAreas[0].CursorY.Position = yValue;
                 }
                 catch
