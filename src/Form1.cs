@@ -204,7 +204,7 @@ namespace Main
 
         public void btnSave_Click(object sender, EventArgs e)
         {
-            userData.SaveListViewToCSv(logPath + DateTime.Now.ToString("yyyyMMddHHmmss") + ".CSV", lvLog);
+            userData.SaveListViewToCSV(logPath + DateTime.Now.ToString("yyyyMMddHHmmss") + ".CSV", lvLog);
             UserData.bindAllFiles(logPath, cboLog);
         }
 

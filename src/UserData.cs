@@ -29,10 +29,10 @@ namespace Main
             // "Chinese". A missing file leaves both false. The path is relative to the current
             // directory.
             bool[] conf = new bool[2];
-            string mode_dd = System.Environment.CurrentDirectory + "\\UserData\\Config\\config.txt";
-            if (File.Exists(mode_dd))
+            string configPath = System.Environment.CurrentDirectory + "\\UserData\\Config\\config.txt";
+            if (File.Exists(configPath))
             {
-                using (StreamReader read = new StreamReader(mode_dd, System.Text.Encoding.Default))
+                using (StreamReader read = new StreamReader(configPath, System.Text.Encoding.Default))
                 {
                     String line;
                     while ((line = read.ReadLine()) != null)
@@ -58,7 +58,7 @@ namespace Main
         /// <param name="path"></param>
         /// <param name="listView"></param>
         /// <returns></returns>
-        public void SaveListViewToCSv(string path, ListView listView)
+        public void SaveListViewToCSV(string path, ListView listView)
         {
             // An empty list writes nothing and leaves any existing file as it is.
             if (listView.Items.Count == 0) return;
@@ -106,7 +106,6 @@ namespace Main
         {
             using (StreamReader sr = new StreamReader(path, System.Text.Encoding.Default))
             {
-                string[] fileContent = File.ReadAllLines(path);
                 foreach (string contents in File.ReadAllLines(path))
                 {
                     // Drops everything from the last comma on. A line with no comma makes
@@ -131,13 +130,13 @@ namespace Main
         /// <param name="comboxlist"></param>
         public static void bindAllFiles(string path, ComboBox comboxlist)
         {
-            List<string> fillname = new List<string>();//存放搜索到的文件名
+            List<string> fileNames = new List<string>();//存放搜索到的文件名
             DirectoryInfo folder = new DirectoryInfo(path); //文件路径
             FileInfo[] files = folder.GetFiles("*.*", SearchOption.TopDirectoryOnly);
 
             // Replace is case-sensitive, so only an uppercase ".CSV" is removed.
-            foreach (FileInfo file in files) fillname.Add(file.Name.Replace(".CSV", ""));//存储至集合中
-            comboxlist.DataSource = fillname;//将集合中存储的路径绑定到combobox上
+            foreach (FileInfo file in files) fileNames.Add(file.Name.Replace(".CSV", ""));//存储至集合中
+            comboxlist.DataSource = fileNames;//将集合中存储的路径绑定到combobox上
             // After binding, no file appears selected until the user picks one.
             comboxlist.SelectedIndex = -1;  //清空显示项
         }
