@@ -5,9 +5,9 @@ using Xunit;
 
 namespace Main.Tests
 {
-    public class ControllerJobTests : WindowTest
+    public class ControllerTests : WindowTest
     {
-        public ControllerJobTests(Controller device) : base(device)
+        public ControllerTests(Controller device) : base(device)
         {
         }
 
